@@ -1,0 +1,5 @@
+namespace MauiTest;
+
+public class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant
+{
+}
