@@ -5,15 +5,8 @@ using Android.Nfc;
 using Android.OS;
 using Android.Provider;
 using Android.Runtime;
-using Android.Text;
-using AndroidX.Activity;
-using AndroidX.Fragment.App;
-using AndroidX.Navigation;
-using Google.Android.Material.BottomNavigation;
-using Kotlin.Collections;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using System.Text;
-using static Android.Provider.ContactsContract.CommonDataKinds;
 using Application = Android.App.Application;
 using Os = Android.OS;
 

@@ -44,7 +44,7 @@ public partial class MainPage : ContentPage
             else lbStatus.Text = "";
 
             this.pgProgres.IsVisible = visible;
-            this.pgProgres.Progress = progress;
+            this.pgProgres.Progress = progress / 100.0;
         });
     }
 

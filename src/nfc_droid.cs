@@ -1,7 +1,5 @@
 using Android.Content;
 using Android.Nfc;
-using Android.Nfc.Tech;
-using static Android.Content.ClipData;
 
 namespace MauiTest;
 
