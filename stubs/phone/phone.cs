@@ -5,7 +5,6 @@ using System.Text;
 using Android.App;
 using Android.Nfc;
 using Android.Runtime;
-using Microsoft.Maui.Controls.Internals;
 
 namespace phone;
 
