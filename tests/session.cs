@@ -59,13 +59,8 @@ sealed class phone_session
     /// </summary>
     public void expect(string wanted, double seconds = 10)
     {
-        DateTime end = DateTime.Now.AddSeconds(seconds);
-        int found;
-        while ((found = text.IndexOf(wanted, seen)) < 0)
-        {
-            if (DateTime.Now > end) Assert.Fail($"no \"{wanted}\" in:\n{text[seen..]}");
-            Thread.Sleep(50);
-        }
+        int found = -1;
+        until(() => (found = text.IndexOf(wanted, seen)) >= 0, seconds);
         seen = found + wanted.Length;
     }
 
