@@ -91,6 +91,9 @@ public partial class MainPage : ContentPage
             {
                 if (result.remained != result.sent) //changed in log file!..
                 {
+                    // Records logged since the upload read the file follow the unsent ones.
+                    string[] logged = (await LogPopper.ReadFile()).Split('\n', StringSplitOptions.RemoveEmptyEntries);
+
                     if (!LogPopper.PurgeFile())
                     {
                         await DisplayAlert("Fatal Error", "Could not purge file.", "OK");
@@ -102,6 +105,11 @@ public partial class MainPage : ContentPage
                     for (int i = 0; i < result.remained; i++)
                     {
                         str += datas[i] + "\n";
+                    }
+
+                    for (int i = datas.Length; i < logged.Length; i++)
+                    {
+                        str += logged[i] + "\n";
                     }
 
                     await LogPopper.WriteFile(str);
@@ -116,8 +124,14 @@ public partial class MainPage : ContentPage
             {
                 await DisplayAlert("records sent", "All records sent (" + result.sent + ")", "OK");
 
+                // Records logged since the upload read the file are written back after the purge.
+                string[] logged = (await LogPopper.ReadFile()).Split('\n', StringSplitOptions.RemoveEmptyEntries);
+
                 if (!LogPopper.PurgeFile())
                     await DisplayAlert("Fatal Error", "Could not purge file.", "OK");
+                else
+                    for (int i = datas.Length; i < logged.Length; i++)
+                        await LogPopper.WriteFile(logged[i]);
             });
         }
 

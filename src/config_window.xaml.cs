@@ -72,15 +72,15 @@ public partial class config_window : ContentPage
 
     private async void rfid_read_remove(byte[] rfid, byte[] s_rfid)
     {
-        // The handler is removed first so a second tag read during the request cannot start
-        // another removal.
-        rfid_getter.clear_on_rfid_receive();
-
         if (rfid == null)
         {
             //ipak nista nisi prihvatio
             return;
         }
+
+        // The handler is removed first so a second tag read during the request cannot start
+        // another removal.
+        rfid_getter.clear_on_rfid_receive();
 
         // The tag number is kept in the label and parsed back from it for the request.
         lbrem_RFID.Text = BitConverter.ToInt32(rfid,0).ToString();
@@ -101,14 +101,16 @@ public partial class config_window : ContentPage
         {
             aiVrtaljotka.IsRunning = false;
             lbrem_RFID.IsVisible = false;
-            // The delete button is hidden, not disabled, while waiting, so only its visibility is
-            // restored by the cancel handler.
-            btCancelRFID.IsEnabled = true;
+            // The delete button was hidden while waiting; it shows again and the form is idle.
+            btCancelRFID.IsVisible = true;
+            btEndCancelRFID.IsVisible = false;
         }
     }
 
     private void rfid_read(byte[] rfid, byte[] snc_rfid)
     {
+        // A read without tag data is ignored, as the other handlers do, so the countdown goes on.
+        if (rfid == null) return;
         // The countdown is stopped first so that a later tick cannot expire and cancel the
         // assignment after the tag has been accepted.
         timer.Change(Timeout.Infinite, 0);
@@ -144,7 +146,7 @@ public partial class config_window : ContentPage
             MainThread.BeginInvokeOnMainThread(new Action(delegate
             {
                 //vreme isteklo
-                bt_cancel_assign_rfid(null, new EventArgs());
+                if (!tranRFID) bt_cancel_assign_rfid(null, new EventArgs());
             }));
             return;
         }
@@ -152,7 +154,8 @@ public partial class config_window : ContentPage
 
         MainThread.BeginInvokeOnMainThread(new Action(delegate
         {
-            lbRFID.Text = "Očitaj RFID...(" + seconds_for_rfid_read.ToString() + "sec)";
+            // A tick that was in flight when a tag was read leaves the tag number in the label.
+            if (!tranRFID) lbRFID.Text = "Očitaj RFID...(" + seconds_for_rfid_read.ToString() + "sec)";
         }));
     }
     /// <summary>
@@ -318,12 +321,12 @@ public partial class config_window : ContentPage
     {
         if (assigningDevice == false)
         {
+            empIDEntry.IsVisible = empIDEntry.IsEnabled = true;
+            btAssignDevice.IsEnabled = false;
             // If the stored employee id is non-empty, setting it here fires
             // empIDEntry_change_action, which enables Send at once.
-            empIDEntry.IsVisible = empIDEntry.IsEnabled = true;
             empIDEntry.Text = cfg.get_emp_id();
             btAssignDevice.Text = "Pošalji";
-            btAssignDevice.IsEnabled = false;
             g.SetColumnSpan(btAssignDevice,1);
             btCancelAssignDevice.IsVisible = btCancelAssignDevice.IsEnabled = true;
             empIDEntry.Focus();

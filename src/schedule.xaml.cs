@@ -22,13 +22,13 @@ public partial class web_schedule : ContentPage
 
 	private Border border;
 	/// <summary>
-	/// Replaces each byte with 255 minus itself, so every channel, alpha included, is inverted:
-	/// 0xFF336699 becomes 0x00CC9966.
+	/// Replaces each colour byte with 255 minus itself and keeps alpha, the last byte on the
+	/// little-endian phone: 0xFF336699 becomes 0xFFCC9966.
 	/// </summary>
 	private uint invert_color(uint color)
 	{
 		byte[] bytes = BitConverter.GetBytes(color);
-		for (int i = 0; i < bytes.Length; i++)
+		for (int i = 0; i < bytes.Length - 1; i++)
 		{
 			bytes[i] = (byte)(255 - bytes[i]);
 		}
@@ -41,6 +41,8 @@ public partial class web_schedule : ContentPage
 
 		border = new Border();
         border.StrokeThickness = 2;
+		Grid.SetRow(border, 1);
+		Grid.SetColumnSpan(border, 2);
 
         instance = schedule;
 		int days = DateTime.DaysInMonth(year, month);
@@ -128,11 +130,18 @@ public partial class web_schedule : ContentPage
 		{
 			return;
 		}
-        // The single shared border is emptied before it takes the newly tapped button.
+        // The single shared border leaves its cell and is emptied, and the button it held goes
+        // back to that cell; then the border takes the newly tapped button's place in its cell.
+        Grid old_cell = border.Parent as Grid;
+        old_cell?.Remove(border);
         border.Content = null;
+        old_cell?.Add(selected);
         selected = (Button)sender;
         border.Stroke = Color.FromUint(invert_color(selected.BackgroundColor.ToUint()));
+        Grid cell = (Grid)selected.Parent;
+        cell.Remove(selected);
 		border.Content = selected;
+        cell.Add(border);
         int index = Convert.ToInt32(selected.StyleId);
 
 		Shift x = instance.Shifts[index];

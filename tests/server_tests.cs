@@ -26,20 +26,27 @@ public class server_tests : IAsyncLifetime
     hr_data data => JsonSerializer.Deserialize<hr_data>(File.ReadAllText(data_path))!;
 
     /// <summary>
-    /// Starts the server on the data file, changed first as given, and points the app at it.
+    /// Starts the server on the data file, changed first as given, and points the app at it; an
+    /// offline record waits for hold.
     /// </summary>
-    async Task serve(Action<hr_data>? change = null)
+    async Task serve(Action<hr_data>? change = null, Task? hold = null)
     {
         if (app != null) await app.DisposeAsync();
         hr_data start = File.Exists(data_path) ? data : JsonSerializer.Deserialize<hr_data>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "sample_data.json")))!;
         change?.Invoke(start);
         File.WriteAllText(data_path, JsonSerializer.Serialize(start));
         app = server::hr_server.hr_service.build(new[] { "--urls", "http://127.0.0.1:0", "--data", data_path });
+        if (hold != null) app.Use(async (context, next) => { if (context.Request.Path == "/transaction/record") await hold; await next(); });
         await app.StartAsync();
         new hr_config().set_url(app.Urls.First() + "/");
     }
 
     static long device => new hr_config().get_device_id();
+
+    /// <summary>
+    /// An NFC intent that carries no tag reaches the activity.
+    /// </summary>
+    static void scan_no_tag() => Android.App.android_host.main.run(() => ((MainActivity)Microsoft.Maui.Controls.Application.Current!.Windows[0].Handler!.PlatformView!).tools.OnNewIntent(new Android.Content.Intent(Android.Nfc.NfcAdapter.ActionTagDiscovered)));
 
     [Fact]
     public async Task a_clock_event_lands_at_the_server_and_a_refused_one_goes_to_the_log()
@@ -66,17 +73,24 @@ public class server_tests : IAsyncLifetime
         string[] records = (await LogPopper.ReadFile()).Split('\n', StringSplitOptions.RemoveEmptyEntries);
         Assert.Equal(2, records.Length);
 
-        await serve(d => { d.phones[device] = 2; d.tags[42] = 7; });
+        TaskCompletionSource held = new TaskCompletionSource();
+        await serve(d => { d.phones[device] = 2; d.tags[42] = 7; }, held.Task);
         phone = new phone_session(folder);
+        phone.until(() => phone.show().Contains("uploading events..."));
+        phone.run("tap btPauza", "scan 2C000000");
+        phone.expect("ALERT Transaction: RFID 44 nije tag oblasti");
+        held.SetResult();
         phone.expect("ALERT records sent: Not all records were sent (1remained).\nRFID 43 nije tag oblasti");
-        Assert.Equal(records[0] + "\n", await LogPopper.ReadFile());
+        string[] kept = (await LogPopper.ReadFile()).Split('\n', StringSplitOptions.RemoveEmptyEntries);
+        Assert.Equal(records[0], kept[0]);
+        Assert.Equal(2, kept.Length);
         server::hr_server.hr_event sent = data.events.Single();
         Assert.Equal((2, 7, (int)HRDirection.SLUZBENI_IZLAZ, true), (sent.employee, sent.area, sent.dir, sent.offline));
         Assert.InRange(DateTimeOffset.Now - sent.time, TimeSpan.Zero, TimeSpan.FromMinutes(1));
 
-        await serve(d => d.tags[43] = 8);
+        await serve(d => { d.tags[43] = 8; d.tags[44] = 9; });
         phone = new phone_session(folder);
-        phone.expect("ALERT records sent: All records sent (1)");
+        phone.expect("ALERT records sent: All records sent (2)");
         phone.run("ok");
         phone.until(() => !File.Exists(Path.Combine(folder, "hr_log.txt")));
         Assert.Equal((8, (int)HRDirection.ODJAVA_POSAO), data.events.Select(e => (e.area, e.dir)).Last());
@@ -93,6 +107,10 @@ public class server_tests : IAsyncLifetime
         Assert.Contains("button 3 \"Treća\"", phone.show());
         phone.run("tap 2");
         Assert.Contains("label lbDesc \"Druga 15:00 - 23:00\"", phone.show());
+        Assert.Contains("border #FFEA9A3F\nbutton 2 \"Druga\"", phone.show());
+        phone.run("tap 3");
+        Assert.Contains("border #FF95E465\nbutton 3 \"Treća\"", phone.show());
+        Assert.Contains("label \"9\"\nbutton 2 \"Druga\"", phone.show());
         phone.run("tap IZAĐI");
         phone.until(() => phone.show().Contains("btEntry"));
     }
@@ -109,6 +127,8 @@ public class server_tests : IAsyncLifetime
         phone.expect("ALERT Posting phone: Uređaj prijavljen za zaposlenog 3");
         Assert.Equal(3, data.phones[device]);
         Assert.Equal("3", new hr_config().get_emp_id());
+        phone.run("ok", "tap btAssignDevice", "tap btAssignDevice");
+        phone.expect("ALERT Posting phone: Uređaj prijavljen za zaposlenog 3");
         phone.run("ok", "tap btUnassignDevice");
         phone.expect("ALERT Potvrdi: Da li ste sigurni da želite da odjavite ovaj uređaj? [OK/Odustani]");
         phone.run("ok");
@@ -124,16 +144,19 @@ public class server_tests : IAsyncLifetime
         phone.open_config();
         phone.run("tap btAssignAreaRFID", "type areaEntry 5", "tap btAssignAreaRFID");
         phone.until(() => phone.show().Contains("Očitaj RFID...(9sec)"));
+        scan_no_tag();
         phone.run("scan 2A000000");
         phone.until(() => phone.show().Contains("button btAssignAreaRFID \"Pošalji...?\""));
         phone.run("tap btAssignAreaRFID");
         phone.expect("ALERT Posting new RFIF Tag: RFID 42 dodat oblasti 5 [OK]");
         Assert.Equal(5, data.tags[42]);
 
-        phone.run("ok", "tap btCancelRFID", "scan 2A000000");
+        phone.run("ok", "tap btCancelRFID");
+        scan_no_tag();
+        phone.run("scan 2A000000");
         phone.expect("ALERT Posting new RFIF Tag: RFID 42 izbrisan iz sistema [OK]");
         Assert.Empty(data.tags);
-        phone.run("ok", "tap btEndCancelRFID");
+        phone.run("ok");
         Assert.Contains("button btCancelRFID", phone.show());
     }
 }

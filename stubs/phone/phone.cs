@@ -95,6 +95,7 @@ public sealed class phone_device
             Picker picker => $"picker {name}({picker.Title}) \"{picker.SelectedItem}\"",
             Button button => $"button {name}\"{button.Text}\"{(button.IsEnabled ? "" : " disabled")}",
             ActivityIndicator { IsRunning: true } => "busy " + name,
+            Border { Stroke: SolidColorBrush stroke } => $"border {name}{stroke.Color.ToArgbHex(true)}",
             ProgressBar bar => $"progress {name}{bar.Progress:P0}",
             Image { Source: FileImageSource image } => "image " + image.File,
             _ => "",
