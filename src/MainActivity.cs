@@ -65,8 +65,8 @@ public class rfid_tools
     private string? record_string;
     public NFCDataReceived? OnNfcDataReceived;
 
-    public rfid_tools(Activity antin) {
-        act = antin;
+    public rfid_tools(Activity activity) {
+        act = activity;
         nfca = NfcAdapter.GetDefaultAdapter(act);
     }
 
