@@ -89,8 +89,8 @@ public partial class config_window : ContentPage
         try
         {
             int id = rand.Next(0, 31);
-            int area_n = Convert.ToInt32(lbrem_RFID.Text);
-            string server_message = await client.PostRemoveRFID(cfg.get_url(), area_n);
+            int rfid_n = Convert.ToInt32(lbrem_RFID.Text);
+            string server_message = await client.PostRemoveRFID(cfg.get_url(), rfid_n);
             await DisplayAlert("Posting new RFIF Tag", server_message, "OK");
         }
         catch (Exception exc)
