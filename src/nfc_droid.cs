@@ -45,10 +45,6 @@ public class nfc_droid
         var tag = intent.GetParcelableExtra(NfcAdapter.ExtraTag) as Tag;
         if (tag == null)
             return null;
-        var tags = tag as Tag;
-        if (tags == null) return null;
-        var tagIdBytes = tags.GetId();
-        if(tagIdBytes == null) return null;
-        return tagIdBytes;
+        return tag.GetId();
     }
 };
