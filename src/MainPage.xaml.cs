@@ -20,9 +20,9 @@ public partial class MainPage : ContentPage
     {
         InitializeComponent();
 
-        timer = new System.Threading.Timer(timer_callback, null, -1, -1);
-        flashTimer = new System.Threading.Timer(flash_callback, null, -1, -1);
-        okTimer = new System.Threading.Timer(invoke_ok, null, -1, -1);
+        timer = new System.Threading.Timer(timer_callback, null, Timeout.Infinite, Timeout.Infinite);
+        flashTimer = new System.Threading.Timer(flash_callback, null, Timeout.Infinite, Timeout.Infinite);
+        okTimer = new System.Threading.Timer(invoke_ok, null, Timeout.Infinite, Timeout.Infinite);
 
         if (config.get_password() == -1) //password is not set
         {
@@ -149,7 +149,7 @@ public partial class MainPage : ContentPage
 
     void invoke_ok(object? obj)
     {
-        okTimer.Change(-1, -1);
+        okTimer.Change(Timeout.Infinite, Timeout.Infinite);
         MainThread.BeginInvokeOnMainThread(() =>
         {
             this.ok_image.IsVisible = false;
@@ -225,7 +225,7 @@ public partial class MainPage : ContentPage
         }
         else
         {
-            flashTimer.Change(-1, -1);
+            flashTimer.Change(Timeout.Infinite, Timeout.Infinite);
 
             this.lbPrompt.BackgroundColor = Colors.Transparent;
             this.lbPrompt.TextColor = Colors.Transparent;
@@ -247,7 +247,7 @@ public partial class MainPage : ContentPage
     {
         MainThread.BeginInvokeOnMainThread(() =>
         {
-            timer.Change(-1, -1);
+            timer.Change(Timeout.Infinite, Timeout.Infinite);
 
             Show_ready_to_read(false);
 
@@ -302,7 +302,7 @@ public partial class MainPage : ContentPage
         else
         {
             this.ok_image.IsVisible = true;
-            okTimer.Change(1000, -1);
+            okTimer.Change(1000, Timeout.Infinite);
         }
     }
 
@@ -313,7 +313,7 @@ public partial class MainPage : ContentPage
 
         rfid_getter.set_on_rfid_receive(rfid_finally_read);
         Show_ready_to_read(true);
-        timer.Change(10 * 1000, -1); //10 seconds
+        timer.Change(10 * 1000, Timeout.Infinite); //10 seconds
     }
     void btSluzbeni_Clicked(Object? sender, EventArgs e)
     {
@@ -322,7 +322,7 @@ public partial class MainPage : ContentPage
 
         rfid_getter.set_on_rfid_receive(rfid_finally_read);
         Show_ready_to_read(true);
-        timer.Change(10 * 1000, -1); //10 seconds
+        timer.Change(10 * 1000, Timeout.Infinite); //10 seconds
     }
     void btEntry_Clicked(Object? sender, EventArgs e)
     {
@@ -331,7 +331,7 @@ public partial class MainPage : ContentPage
 
         rfid_getter.set_on_rfid_receive(rfid_finally_read);
         Show_ready_to_read(true);
-        timer.Change(10 * 1000, -1); //10 seconds
+        timer.Change(10 * 1000, Timeout.Infinite); //10 seconds
     }
     void btOdjava_Clicked(Object? sender, EventArgs e)
     {
@@ -340,7 +340,7 @@ public partial class MainPage : ContentPage
 
         rfid_getter.set_on_rfid_receive(rfid_finally_read);
         Show_ready_to_read(true);
-        timer.Change(10 * 1000, -1); //10 seconds
+        timer.Change(10 * 1000, Timeout.Infinite); //10 seconds
     }
 
     void btExit_Clicked(Object? sender, EventArgs e)
