@@ -29,9 +29,9 @@ public partial class MainPage : ContentPage
             config.set_password("administrator");
         }
 
-        System.Threading.Thread ee_thread = new System.Threading.Thread(check_records);
+        System.Threading.Thread records_thread = new System.Threading.Thread(check_records);
 
-        ee_thread.Start();
+        records_thread.Start();
     }
     void invoke_set_progress_bar(bool visible, int progress) //0-100
     {
