@@ -304,7 +304,7 @@ public partial class config_window : ContentPage
     }
 
     /// <summary>
-    /// Same rule as areaID_changed: the hide at line 533 comes before the clear, so the clear is
+    /// Same rule as areaID_changed: the field is hidden before it is cleared, so the clear is
     /// ignored.
     /// </summary>
     private void empIDEntry_change_action(object sender, EventArgs e)
