@@ -46,8 +46,7 @@ public partial class web_schedule : ContentPage
 
         instance = schedule;
 		int days = DateTime.DaysInMonth(year, month);
-		DateTime temp = new DateTime(year, month, 1);
-		int start_day = (int)temp.DayOfWeek;
+		int start_day = (int)new DateTime(year, month, 1).DayOfWeek;
 		int shift = 0;
 		lbYear.Text = $"Raspored za {((Mesec)month).ToString()}, {year}";
 		for (int i = 1; i <= days; i++)
